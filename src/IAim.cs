@@ -1,0 +1,12 @@
+namespace Undying
+{
+    /// <summary>
+    /// Callbacks marking the start and end of aiming.
+    /// </summary>
+    public interface IAim
+    {
+        void AimBegin();
+
+        void AimEnd();
+    }
+}

@@ -1,0 +1,11 @@
+namespace Undying
+{
+    /// <summary>
+    /// Unlock state of a skill.
+    /// </summary>
+    public enum SkillStateType
+    {
+        WaitUnlock,
+        Unlocked,
+    }
+}
