@@ -27,10 +27,9 @@ namespace Undying
         /// </summary>
         void ChangeOutLook(int targetIndex)
         {
-            // Every pass touches models[0], so the other models keep their current active state.
             for (int i = 0; i < models.Length; i++)
             {
-                models[0].SetActive(true);
+                models[i].SetActive(true);
             }
 
             // Cody needs at least two entries in models, or the indexing throws.

@@ -29,7 +29,7 @@ namespace Undying
         }
 
         /// <summary>
-        /// The loop breaks after the first entry, so only headSets[0] is checked and recorded as
+        /// Each head set is shown or hidden by the service's check; the enabled one is recorded as
         /// the current id.
         /// </summary>
         void CheckAllHead()
@@ -38,8 +38,10 @@ namespace Undying
             {
                 var enable = CharacterOutLookService.CheckHeadSetEnable(headSet._outlookId);
                 headSet.headObject.SetActive(enable);
-                this.currentHeadSetId = headSet._outlookId;
-                break;
+                if (enable)
+                {
+                    this.currentHeadSetId = headSet._outlookId;
+                }
             }
         }
 

@@ -5,9 +5,7 @@ using System.Linq;
 using UnityAtomsCustom;
 using UnityEngine.Timeline;
 using Object = UnityEngine.Object;
-using UnityEngine.SceneManagement;
 using UnityEngine.Playables;
-using UnityEngine.Animations;
     
 
 public static class TimelineBindService

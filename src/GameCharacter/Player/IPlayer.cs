@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Undying.GameCharacter.Player
+{
+    public interface IPlayer
+    {
+        Transform GetTransform();
+    }
+}
