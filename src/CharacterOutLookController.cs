@@ -21,6 +21,7 @@ namespace Undying
         [SerializeField] private SkinnedMeshRenderer source;
         [SerializeField] private SkinnedMeshRenderer destination;
 
+        private SkinnedMeshRenderer skinRend;
 
         /// <summary>
         /// targetIndex is not read here; only the member type decides what happens.
@@ -38,10 +39,10 @@ namespace Undying
                 models[0].SetActive(false);
                 models[1].SetActive(false);
                 
-                // The renderer is taken from the shared pool and not returned to it here.
-                if (CharacterOutlookSystem.Instance.TryGetSkin("Cody_Dinor",out var renderer))
+                // One renderer is taken from the shared pool and kept on this character.
+                if (skinRend == null && CharacterOutlookSystem.Instance.TryGetSkin("Cody_Dinor",out var renderer))
                 {
-                    var skinRend = renderer;
+                    skinRend = renderer;
                     TransferSkinMesh(skinRend, models[0].GetComponent<SkinnedMeshRenderer>());
                 }
             }

@@ -93,7 +93,7 @@ namespace Undying
         public int GetSkillCounter(string skillId, string counterId)
         {
             var skillData = GetOrCreateSkillData(skillId);
-            foreach (var counter in skillData.counters)
+            foreach (var counter in skillData.counters ?? new List<SkillUnlockConditionRuntimeData>())
             {
                 if (counter.counterId == counterId)
                 {
@@ -117,7 +117,7 @@ namespace Undying
                 var newSkillData = new SkillRuntimeData();
                 newSkillData.level = skillData.level;
 
-                foreach (var counterData in skillData.counters)
+                foreach (var counterData in skillData.counters ?? new List<SkillUnlockConditionRuntimeData>())
                 {
                     var newCounterData = new SkillUnlockConditionRuntimeData();
                     newCounterData.counterId = counterData.counterId;

@@ -70,6 +70,11 @@ namespace Tests
             Assert.Equal(3, copy.GetSkillCounter("dash", "jump"));
             Assert.Equal(1, copy.GetSkillCounter("dash", "run"));
             Assert.Equal(1, copy.GetSkillLevel("kick"));
+
+            database.GetOrCreateSkillData("saved").counters = null;
+            Assert.Equal(0, database.GetSkillCounter("saved", "jump"));
+            database.CopyTo(copy);
+            Assert.Empty(copy.skillDataDic["saved"].counters);
         }
 
         [Fact]

@@ -59,9 +59,7 @@ namespace Tests
 
             Assert.False(body.activeSelf);
             Assert.False(hat.activeSelf);
-            var skins = Children(cody.transform, "Cody_Dinor");
-            Assert.Equal(2, skins.Length);
-            var skin = skins[1].GetComponent<SkinnedMeshRenderer>();
+            var skin = Assert.Single(Children(cody.transform, "Cody_Dinor")).GetComponent<SkinnedMeshRenderer>();
             Assert.Same(rig[0], skin.bones[0]);
             Assert.Equal("Tail", skin.bones[1].name);
             Assert.Same(rig[0], skin.rootBone);
@@ -72,10 +70,13 @@ namespace Tests
             anling.SetActive(true);
             Assert.All(models, m => Assert.True(m.activeSelf));
             anling.SetActive(false);
+            models[0].SetActive(false);
+            CharacterOutLookService.SetOutLookIndex(MemberType.Anling, 1);
+            Assert.False(models[0].activeSelf);
 
             cody.SetActive(false);
-            CharacterOutLookService.SetOutLookIndex(MemberType.Cody, 2);
-            Assert.Equal(2, Children(cody.transform, "Cody_Dinor").Length);
+            cody.SetActive(true);
+            Assert.Single(Children(cody.transform, "Cody_Dinor"));
         }
 
         [Fact]
