@@ -66,12 +66,12 @@ namespace Undying
             if (anchor != null)
             {
                 var player = AnimatedPlayer;
-                if (player is IMainPlayer ann)
+                if (player is IMainPlayer mainPlayer)
                 {
                     var anchorPos = anchor.position;
                     var forward = anchor.forward;
                     _state = "Wait Move To";
-                    await ann.MoveTo(anchorPos, 3f, stopDistance, token);
+                    await mainPlayer.MoveTo(anchorPos, 3f, stopDistance, token);
 
                     // A cancelled or ended play skips the timeline but still runs End and temp
                     // parent cleanup.
@@ -100,7 +100,7 @@ namespace Undying
                         OnAnimationInterruptOrFinish();
                         return;
                     }
-                    await ann.RotateAlignAsync(forward, token);
+                    await mainPlayer.RotateAlignAsync(forward, token);
                 }
             }
 
@@ -252,7 +252,7 @@ namespace Undying
             this.director = otherDirector;
         }
 
-        private void OnDirectorStopped(PlayableDirector r)
+        private void OnDirectorStopped(PlayableDirector stoppedDirector)
         {
             _directorPlaying = false;
         }
