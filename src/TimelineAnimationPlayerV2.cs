@@ -65,8 +65,7 @@ namespace Undying
             directorTime = 0;
             if (anchor != null)
             {
-                var player = AnimatedPlayer;
-                if (player is IMainPlayer mainPlayer)
+                if (AnimatedPlayer is IMainPlayer mainPlayer)
                 {
                     var anchorPos = anchor.position;
                     var forward = anchor.forward;
@@ -271,8 +270,7 @@ namespace Undying
             _looping = false;
             if (jumpToLoopEnd)
             {
-                var t = GetLoopEndTime();
-                director.time = t;
+                director.time = GetLoopEndTime();
             }
             while (director.state == PlayState.Playing)
             {
@@ -292,8 +290,7 @@ namespace Undying
         {
             if (_looping)
             {
-                var t = GetLoopStartTime();
-                director.time = t;
+                director.time = GetLoopStartTime();
             }
         }
 
@@ -313,8 +310,7 @@ namespace Undying
                     timelineAsset.GetOutputTracks().OfType<SignalTrack>().FirstOrDefault();
                 if (signalTrack != null)
                 {
-                    var markers = signalTrack.GetMarkers().ToArray();
-                    list.AddRange(markers);
+                    list.AddRange(signalTrack.GetMarkers().ToArray());
                 }
             }
 

@@ -78,8 +78,7 @@ public static class TimelineBindService
     /// Searches below the direct children only, so a component on obj itself is never returned.
     /// </summary>
     private static T GetComponentInRealChildren<T>(GameObject obj) {
-        T comp;
-        comp = default(T);
+        T comp = default(T);
         var childCount = obj.transform.childCount;
 
         for(var i = 0; i < childCount; i++) {
