@@ -5,7 +5,7 @@ namespace Undying
     using UnityAtomsCustom;
 
     /// <summary>
-    /// Binding configuration for track tracing.
+    /// Binding configuration for the timeline track this marker sits on.
     /// </summary>
     public class TrackBindMarker : Marker
     {
